@@ -57,19 +57,17 @@ namespace Selector
 					if (File.Exists(path))
 					{
 						var fileInfo = new FileInfo(path);
-						// Only the millisecond part of LastWriteTime is compared, so a rewrite
-						// landing on the same millisecond value goes unnoticed.
-						if (fileInfo.LastWriteTime.Millisecond != _msTime)
+						if (fileInfo.LastWriteTime.Ticks != _msTime)
 						{
 							// The first change seen only records the stamp; the panel built by the
 							// constructor is kept.
 							if (_msTime == 0)
 							{
-								_msTime = new FileInfo(path).LastWriteTime.Millisecond;
+								_msTime = new FileInfo(path).LastWriteTime.Ticks;
 								continue;
 							}
 
-							_msTime = fileInfo.LastWriteTime.Millisecond;
+							_msTime = fileInfo.LastWriteTime.Ticks;
 							Dispatcher?.BeginInvoke((Action) (() =>
 							{
 								// Clearing _game makes Init read the session file again instead of

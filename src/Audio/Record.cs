@@ -43,13 +43,7 @@ namespace Selector.Audio
 		public void StartRecord()
 		{
 			_waveIn.StartRecording();
-			// Each chunk of captured audio is appended to the WAV file.
-			_waveIn.DataAvailable += (s, a) => { _writer.Write(a.Buffer, 0, a.BytesRecorded); };
-		}
-
-		public void StopRecord()
-		{
-			// Adds a second handler: every chunk is then written twice, and capture stops once the
+			// Each chunk of captured audio is appended to the WAV file, and capture stops once the
 			// file passes 30 seconds of audio.
 			_waveIn.DataAvailable += (s, a) =>
 			{
@@ -58,24 +52,31 @@ namespace Selector.Audio
 			};
 		}
 
+		public void StopRecord()
+		{
+			_waveIn.StopRecording();
+		}
+
         /// <summary>
-        /// Writes an MP3 beside the WAV and deletes the WAV. Replace changes every "wav" in the
-        /// path, not only the extension.
+        /// Writes an MP3 beside the WAV and deletes the WAV. Where no MP3 encoder is found, the
+        /// WAV is kept and its path returned.
         /// </summary>
         private static string ConvertWavToMp3(string source)
 		{
             Thread.Sleep(50);
 
-			var destination = source.Replace("wav", "mp3");
+			var destination = Path.ChangeExtension(source, ".mp3");
 			using (var rdr = new WaveFileReader(source))
 			{
 				try
 				{
-					// An encoder failure is swallowed, yet the source is still deleted.
 					MediaFoundationEncoder.EncodeToMp3(rdr, destination, 48000);
 				}
-				catch (InvalidOperationException)
-				{ /* ignored */ }
+				catch (InvalidOperationException e)
+				{
+					Log.Error(e.Message);
+					return source;
+				}
 			}
 
 			File.Delete(source);
