@@ -54,7 +54,10 @@ namespace Selector
 				return;
 			}
 
-			new MainWindow(game).Show();
+			// A window that closed itself in its constructor is no longer MainWindow; the program
+			// then shuts down.
+			new MainWindow(game);
+			MainWindow?.Show();
 		}
 	}
 }

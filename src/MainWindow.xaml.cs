@@ -84,10 +84,10 @@ namespace Selector
 			_tPlay.Start();
 			_tUpdate.Start();
 
+			Closing += Dispose;
+
 			if (!Init())
 				Close();
-
-			Closing += Dispose;
 		}
 
 		/// <summary>
@@ -257,6 +257,10 @@ namespace Selector
 		/// </summary>
 		private void Button_Click(object sender, RoutedEventArgs e)
 		{
+			// A reload that could not read the session file leaves the old panel and no game.
+			if (_game == null)
+				return;
+
 			var roleName = (string) ((Button) e.OriginalSource).Content;
 			var role = _game.Roles.LastOrDefault(r => r.RoleName == roleName);
 			var sender2 = new Sender(roleName, _game.Ip, role != null ? role.Ip : _game.Ip) {Owner = this};

@@ -18,6 +18,7 @@ namespace Selector.Audio
 		public string OutFile { get; private set; }
 		private WaveFileWriter _writer;
 		private WaveInEvent _waveIn;
+		private readonly object _sync = new object();
 
 		private static readonly Log4net
 			Log = LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
@@ -44,11 +45,16 @@ namespace Selector.Audio
 		{
 			_waveIn.StartRecording();
 			// Each chunk of captured audio is appended to the WAV file, and capture stops once the
-			// file passes 30 seconds of audio.
+			// file passes 30 seconds of audio; a chunk that arrives once Dispose has closed the
+			// writer is dropped.
 			_waveIn.DataAvailable += (s, a) =>
 			{
-				_writer.Write(a.Buffer, 0, a.BytesRecorded);
-				if (_writer.Position > _waveIn.WaveFormat.AverageBytesPerSecond * 30) _waveIn.StopRecording();
+				lock (_sync)
+				{
+					if (_writer == null) return;
+					_writer.Write(a.Buffer, 0, a.BytesRecorded);
+					if (_writer.Position > _waveIn.WaveFormat.AverageBytesPerSecond * 30) _waveIn.StopRecording();
+				}
 			};
 		}
 
@@ -89,8 +95,11 @@ namespace Selector.Audio
 		/// </summary>
 		public void Dispose()
 		{
-			_writer?.Dispose();
-			_writer = null;
+			lock (_sync)
+			{
+				_writer?.Dispose();
+				_writer = null;
+			}
 			_waveIn?.Dispose();
 			_waveIn = null;
 
