@@ -22,7 +22,7 @@ namespace Selector
 		private readonly Thread _tPlay;
 		private readonly Thread _tUpdate;
 		private Game _game;
-		private long _msTime;
+		private long _writeTime;
 		private const string DEF_NAME = "Преподаватель";
 
 		/// <summary>
@@ -57,17 +57,17 @@ namespace Selector
 					if (File.Exists(path))
 					{
 						var fileInfo = new FileInfo(path);
-						if (fileInfo.LastWriteTime.Ticks != _msTime)
+						if (fileInfo.LastWriteTime.Ticks != _writeTime)
 						{
 							// The first change seen only records the stamp; the panel built by the
 							// constructor is kept.
-							if (_msTime == 0)
+							if (_writeTime == 0)
 							{
-								_msTime = new FileInfo(path).LastWriteTime.Ticks;
+								_writeTime = new FileInfo(path).LastWriteTime.Ticks;
 								continue;
 							}
 
-							_msTime = fileInfo.LastWriteTime.Ticks;
+							_writeTime = fileInfo.LastWriteTime.Ticks;
 							Dispatcher?.BeginInvoke((Action) (() =>
 							{
 								// Clearing _game makes Init read the session file again instead of
@@ -148,21 +148,21 @@ namespace Selector
 
 						// A station is placed under the section whose RoleName equals its Owner; a
 						// station whose owner matches no section is not shown.
-						var children = dncs.Where(s => s.Owner == section.RoleName).ToArray();
-						for (var a = 0; a < children.Length; a++)
+						var stations = dncs.Where(s => s.Owner == section.RoleName).ToArray();
+						for (var a = 0; a < stations.Length; a++)
 						{
-							var children1 = children[a];
+							var station = stations[a];
 							var sp1 = new StackPanel();
 							var ln1 = new Label
 							{
-								Content = string.IsNullOrEmpty(children1.Surname) ? DEF_NAME : children1.Surname,
+								Content = string.IsNullOrEmpty(station.Surname) ? DEF_NAME : station.Surname,
 								Foreground = Brushes.DimGray
 							};
 							var btn1 = new Button
 							{
-								Content = children1.RoleName,
-								IsEnabled = !string.IsNullOrEmpty(children1.Ip),
-								Style = (Style) FindResource(children1.Ip == _game.Ip ? "DncOwnerButton" : "DncButton")
+								Content = station.RoleName,
+								IsEnabled = !string.IsNullOrEmpty(station.Ip),
+								Style = (Style) FindResource(station.Ip == _game.Ip ? "DncOwnerButton" : "DncButton")
 							};
 
 							sp1.Children.Add(ln1);
@@ -263,8 +263,8 @@ namespace Selector
 
 			var roleName = (string) ((Button) e.OriginalSource).Content;
 			var role = _game.Roles.LastOrDefault(r => r.RoleName == roleName);
-			var sender2 = new Sender(roleName, _game.Ip, role != null ? role.Ip : _game.Ip) {Owner = this};
-			sender2.Show();
+			var senderWindow = new Sender(roleName, _game.Ip, role != null ? role.Ip : _game.Ip) {Owner = this};
+			senderWindow.Show();
 			Hide();
 		}
 
