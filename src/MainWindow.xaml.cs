@@ -63,7 +63,7 @@ namespace Selector
 							// constructor is kept.
 							if (_writeTime == 0)
 							{
-								_writeTime = new FileInfo(path).LastWriteTime.Ticks;
+								_writeTime = fileInfo.LastWriteTime.Ticks;
 								continue;
 							}
 
@@ -106,8 +106,8 @@ namespace Selector
 				var roles = _game.Roles.DefaultIfEmpty().ToList();
 				// When Roles is empty, DefaultIfEmpty yields one null element, and reading
 				// RoleType on it throws, which the catch also turns into false.
-				var sections = roles.DefaultIfEmpty().Where(s => s.RoleType == RoleType.SECTION).ToList();
-				var dncs = roles.DefaultIfEmpty().Where(s => s.RoleType != RoleType.SECTION).ToList();
+				var sections = roles.Where(s => s.RoleType == RoleType.SECTION).ToList();
+				var dncs = roles.Where(s => s.RoleType != RoleType.SECTION).ToList();
 
 				Root.ColumnDefinitions.Clear();
 				Root.RowDefinitions.Clear();
