@@ -32,9 +32,9 @@ namespace Selector.Audio
 			if (string.IsNullOrEmpty(recipientIp))
 				recipientIp = Dns.GetHostAddresses(Dns.GetHostName()).Last().ToString();
 
-			var outFile = DateTime.Now.ToString("yyyyMMdd-HHmmss", CultureInfo.InvariantCulture);
+			var time = DateTime.Now.ToString("yyyyMMdd-HHmmss", CultureInfo.InvariantCulture);
 			var dirPath = FileProvider.CreateDir();
-			OutFile = $"{dirPath}/{outFile}-from{senderIp}-to{recipientIp}.wav";
+			OutFile = $"{dirPath}/{time}-from{senderIp}-to{recipientIp}.wav";
 			MediaFoundationApi.Startup();
 
 			_waveIn = new WaveInEvent();
