@@ -5,8 +5,7 @@ using System.Reflection;
 using System.Windows;
 using System.Xml.Serialization;
 using log4net.Config;
-using Log4net = log4net.ILog;
-using LogManager = log4net.LogManager;
+using log4net;
 using Selector.Entity;
 
 namespace Selector
@@ -15,7 +14,7 @@ namespace Selector
 	{
 		private const string DEF_INPUT = "input.xml";
 
-		private static readonly Log4net
+		private static readonly ILog
 			Log = LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
 
 		/// <summary>

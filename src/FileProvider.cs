@@ -1,8 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
-using Log4net = log4net.ILog;
-using LogManager = log4net.LogManager;
+using log4net;
 
 namespace Selector
 {
@@ -13,7 +12,7 @@ namespace Selector
 	{
 		private const string DIR_NAME = "Data";
 
-		private static readonly Log4net
+		private static readonly ILog
 			Log = LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
 
 		public static string CreateDir()

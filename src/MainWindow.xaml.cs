@@ -7,8 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using Log4net = log4net.ILog;
-using LogManager = log4net.LogManager;
+using log4net;
 using Selector.Entity;
 
 namespace Selector
@@ -248,7 +247,7 @@ namespace Selector
 			return false;
 		}
 
-		private static readonly Log4net
+		private static readonly ILog
 			Log = LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
 
 		/// <summary>

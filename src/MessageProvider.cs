@@ -5,8 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
-using Log4net = log4net.ILog;
-using LogManager = log4net.LogManager;
+using log4net;
 using Selector.Entity;
 
 namespace Selector
@@ -21,7 +20,7 @@ namespace Selector
 
 		private static readonly ConcurrentQueue<Response> _queue = new ConcurrentQueue<Response>();
 
-		private static readonly Log4net
+		private static readonly ILog
 			Log = LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
 
 		/// <summary>

@@ -7,8 +7,7 @@ using System.Threading;
 using NAudio.MediaFoundation;
 using NAudio.Wave;
 using Selector.Entity;
-using Log4net = log4net.ILog;
-using LogManager = log4net.LogManager;
+using log4net;
 using System.Reflection;
 
 namespace Selector.Audio
@@ -20,7 +19,7 @@ namespace Selector.Audio
 		private WaveInEvent _waveIn;
 		private readonly object _sync = new object();
 
-		private static readonly Log4net
+		private static readonly ILog
 			Log = LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
 
 		/// <summary>
